@@ -109,6 +109,8 @@ public class GameOverCanvas : MonoBehaviour
         btnRematch.onClick.AddListener(OnBtnRematchClicked);
         btnLeave.onClick.AddListener(OnBtnLeaveGameClicked);
         betSlider.onValueChanged.AddListener(OnBetSliderValueChanged);
+        btnConfirmBet.onClick.AddListener(() => NetPlayer.localPlayer.AcceptRematch(betSlider.value));
+        btnCancelBet.onClick.AddListener(() => NetPlayer.localPlayer.AcceptRematch(0));
     }
     /// <summary>
     /// The slider value is truncated to a whole number before formatting, so the label shows whole
@@ -143,7 +145,7 @@ public class GameOverCanvas : MonoBehaviour
     /// <summary>
     /// btnRematch is turned off whether the state is set or cleared, so a player can ask for a
     /// rematch only once per screen. Clearing restarts the countdown from whatever
-    /// returnToMenuCountdown still holds.
+    /// returnToMenuCountdown still holds, in place of any countdown still running.
     /// </summary>
     private void SetRematchPendingState(bool val)
     {
@@ -157,6 +159,8 @@ public class GameOverCanvas : MonoBehaviour
         }
         else
         {
+            if (countdownCoroutine != null)
+                StopCoroutine(countdownCoroutine);
             countdownCoroutine = StartCoroutine(CoroutineCountdown());
         }
     }
@@ -419,6 +423,17 @@ public class GameOverCanvas : MonoBehaviour
     {
         SetRematchPendingState(false);
         StartCoroutine(CoroutineHideRematchPanel());
+    }
+
+    /// <summary>
+    /// A rematch under way hides the screen and stops the countdown back to the menu.
+    /// </summary>
+    public void OnRematchStarted()
+    {
+        if (countdownCoroutine != null)
+            StopCoroutine(countdownCoroutine);
+        btnLeave.interactable = true;
+        Hide();
     }
 
     IEnumerator CoroutineHideRematchPanel()

@@ -303,6 +303,12 @@ public class NetPlayer : NetworkBehaviour
         {
             GameOverCanvas.instance.OnRematchCancelled();
         }
+        else
+        {
+            GameOverCanvas.instance.OnRematchStarted();
+            if (isServer)
+                GameManager.instance.StartMatch(betRc);
+        }
     }
 
     #endregion
