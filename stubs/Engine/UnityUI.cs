@@ -45,7 +45,6 @@ namespace UnityEngine.UI
 
     public class Slider : MonoBehaviour
     {
-        public float minValue;
         public float maxValue = 1;
         public UnityEvent<float> onValueChanged = new UnityEvent<float>();
         float m_value;
@@ -55,7 +54,7 @@ namespace UnityEngine.UI
             get => m_value;
             set
             {
-                float clamped = Math.Clamp(value, minValue, maxValue);
+                float clamped = Math.Clamp(value, 0, maxValue);
                 if (clamped == m_value)
                     return;
                 m_value = clamped;
