@@ -153,9 +153,8 @@ public class GameOverCanvas : MonoBehaviour
         btnLeave.interactable = !val;
         if (val)
         {
-            // StopCoroutine throws on null, so this expects CoroutineShow to have started the
-            // countdown first.
-            StopCoroutine(countdownCoroutine);
+            if (countdownCoroutine != null)
+                StopCoroutine(countdownCoroutine);
         }
         else
         {
@@ -357,7 +356,9 @@ public class GameOverCanvas : MonoBehaviour
             item.DOMove(OriginalPositions[item], 0.3f).SetEase(Ease.InOutBack);
             item.DOScale(OriginalScales[item], 0.3f).SetEase(Ease.InOutBack);
         }
-        countdownCoroutine = StartCoroutine(CoroutineCountdown());
+        // Not while a rematch is pending or under way, nor again after a cancel has started it.
+        if (btnLeave.interactable && canvasGroup.interactable && countdownCoroutine == null)
+            countdownCoroutine = StartCoroutine(CoroutineCountdown());
     }
 
     /// <summary>
@@ -404,8 +405,8 @@ public class GameOverCanvas : MonoBehaviour
     {
         SetRematchPendingState(true);
         StartCoroutine(CoroutineShowRematchPanel());
-        // The bet can go up to the larger of the two balances.
-        betSlider.maxValue = LevelLoadManager.myPlayer.rc > LevelLoadManager.opponentPlayer.rc ? LevelLoadManager.myPlayer.rc : LevelLoadManager.opponentPlayer.rc;
+        // The bet can go up to the smaller of the two balances.
+        betSlider.maxValue = LevelLoadManager.myPlayer.rc < LevelLoadManager.opponentPlayer.rc ? LevelLoadManager.myPlayer.rc : LevelLoadManager.opponentPlayer.rc;
     }
 
     IEnumerator CoroutineShowRematchPanel()
@@ -432,6 +433,7 @@ public class GameOverCanvas : MonoBehaviour
     {
         if (countdownCoroutine != null)
             StopCoroutine(countdownCoroutine);
+        countdownCoroutine = null;
         btnLeave.interactable = true;
         Hide();
     }

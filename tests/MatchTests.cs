@@ -26,7 +26,7 @@ public class MatchTests : IDisposable
         probe.Start();
         int port = ((IPEndPoint)probe.LocalEndpoint).Port;
         probe.Stop();
-        backend = Backend.Start(port, "s3cret", new Dictionary<int, float> { [1] = 1500.5f, [2] = 80f });
+        backend = Backend.Start(port, "s3cret", new Dictionary<int, float> { [1] = 1500.5f, [2] = 2000f });
         args = new[] { "--me", "Alice", "1", "7", "3", "--opp", "Bob", "2", "4", "6", "--api", $"http://localhost:{port}/", "--match", "42", "--secret", "s3cret" };
         match = Match.Build(args);
         match.JoinOpponent();
@@ -38,7 +38,7 @@ public class MatchTests : IDisposable
 
     int Printed(string text) => Regex.Matches(output.ToString(), Regex.Escape(text)).Count;
 
-    void RedWins() => Run("ball blue", "wait 1.1", "ball red", "wait 1.1", "ball blue", "wait 1.1", "ball blue", "wait 2");
+    void RedWins(string end = "wait 2") => Run("ball blue", "wait 1.1", "ball red", "wait 1.1", "ball blue", "wait 1.1", "ball blue", end);
 
     [Fact]
     public void JoiningTakesTheTeamsAndStartsTheMatchOnceBothAreIn()
@@ -189,6 +189,11 @@ public class MatchTests : IDisposable
         Assert.Equal(0, Game.redScore);
         Assert.True(Game.CanProcessGoal);
         Assert.Equal(1, Printed("PATCH /internal/match/42 {\"status\":\"in_progress\",\"bet_rc\":250} -> 200"));
+
+        // A rematch asked for in the next screen's intro holds the countdown back
+        RedWins("wait 0.5");
+        Run("click rematch", "wait 20");
+        Assert.Equal(1, Screen.rematchPanel.alpha, 3);
         Assert.Equal(0, Printed("Loading scene MainMenu"));
     }
 }
