@@ -148,8 +148,8 @@ public class GameManager : NetworkBehaviour
         if (string.IsNullOrEmpty(DedicatedInternalApiBase))
             return;
         UnityWebRequest req = winner
-            ? DedicatedMatschInternalApi.BuildWinnerRequest(DedicatedInternalApiBase, DedicatedMatchId, DedicatedServerSecret, jsonBody)
-            : DedicatedMatschInternalApi.BuildRequest(DedicatedInternalApiBase, DedicatedMatchId, DedicatedServerSecret, jsonBody);
+            ? DedicatedMatchInternalApi.BuildWinnerRequest(DedicatedInternalApiBase, DedicatedMatchId, DedicatedServerSecret, jsonBody)
+            : DedicatedMatchInternalApi.BuildRequest(DedicatedInternalApiBase, DedicatedMatchId, DedicatedServerSecret, jsonBody);
         StartCoroutine(CoroutineReport(req));
     }
 
@@ -158,7 +158,7 @@ public class GameManager : NetworkBehaviour
         using (req)
         {
             yield return req.SendWebRequest();
-            DedicatedMatschInternalApi.LogIfFailed(req);
+            DedicatedMatchInternalApi.LogIfFailed(req);
         }
     }
 }

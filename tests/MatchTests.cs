@@ -132,7 +132,7 @@ public class MatchTests : IDisposable
         Assert.True(Screen.p1_red.activeSelf && Screen.p2_blue.activeSelf && !Screen.p1_blue.activeSelf);
         Assert.Same(Screen.redIcon, Screen.p1_icon.sprite);
         Assert.Equal(1, Printed("PATCH /internal/match/42/winner {\"winner_team\":\"Red\",\"red_score\":3,\"blue_score\":1} -> 200"));
-        Assert.Equal("http://h/internal/match/42", DedicatedMatschInternalApi.BuildRequest("http://h/", 42, "s", "{}").url);
+        Assert.Equal("http://h/internal/match/42", DedicatedMatchInternalApi.BuildRequest("http://h/", 42, "s", "{}").url);
     }
 
     [Fact]

@@ -6,7 +6,7 @@ using UnityEngine.Networking;
 /// <summary>
 /// Shared networking bits for PATCH /internal/match/... calls from the game server.
 /// </summary>
-internal static class DedicatedMatschInternalApi
+internal static class DedicatedMatchInternalApi
 {
     /// <summary>
     /// Builds the PATCH for /internal/match/{matchId}. A trailing slash on baseUrl is trimmed so
