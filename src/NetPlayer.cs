@@ -213,8 +213,6 @@ public class NetPlayer : NetworkBehaviour
         if (GameManager.instance.SelectedTeam != myTeam)
             return;
 
-        PointerEventData pData = eventData as PointerEventData;
-        Vector2 position = pData.position;
         Vector3 direction = GameManager.SelectedPuck.lineEnd;
 
         CmdOnPointerUp(direction);
