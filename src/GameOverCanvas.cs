@@ -505,7 +505,7 @@ public class GameOverCanvas : MonoBehaviour
             // Any status other than 200, including a transport error, leaves player.rc unchanged.
             if (req.responseCode != 200)
             {
-                Logger.Log($"Player RC fetch HTTP {(int)req.responseCode}: {req.error} {url}");
+                Logger.Log($"Player RC fetch HTTP {req.responseCode}: {req.error} {url}");
                 yield break;
             }
 
