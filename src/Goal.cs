@@ -27,7 +27,7 @@ public class Goal : NetworkBehaviour
 
         if (collision.gameObject.CompareTag("Puck"))
         {
-            Debug.Log($"Puck goal", gameObject);
+            Debug.Log("Puck goal", gameObject);
             var puckComponent = collision.gameObject.GetComponent<Puck>();
             Debug.Log(puckComponent.name);
             // A puck left in the goal resets after 0.5 s at its entry point. If it leaves first,
@@ -41,7 +41,7 @@ public class Goal : NetworkBehaviour
         if (!isServer) return;
         if (collision.gameObject.CompareTag("Puck"))
         {
-            Debug.Log($"Puck exit goal", gameObject);
+            Debug.Log("Puck exit goal", gameObject);
             var puckComponent = collision.gameObject.GetComponent<Puck>();
             Debug.Log(puckComponent.name);
             puckComponent.UnscheduleReset();
