@@ -353,7 +353,7 @@ public class GameOverCanvas : MonoBehaviour
         yield return new WaitForSeconds(1f);
         foreach (var item in comingDown)
         {
-            item.DOMove(OriginalPositions[item], 0.3f).SetEase(Ease.InOutBack);
+            item.DOMove(OriginalPositions[item], moveTime).SetEase(Ease.InOutBack);
             item.DOScale(OriginalScales[item], 0.3f).SetEase(Ease.InOutBack);
         }
         // Not while a rematch is pending or under way, nor again after a cancel has started it.
